@@ -32,6 +32,7 @@ public enum JobFetchStatus
     NotFound,
     Failed,
     Unreachable,
+    TransientHttp,
 }
 
 public enum JobPollPhase
