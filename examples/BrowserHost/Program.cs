@@ -5,6 +5,8 @@ using Telvotia.App.BrowserHost;
 using Telvotia.App.Services;
 
 var builder = WebApplication.CreateBuilder(args);
+// Serves _framework/blazor.web.js from the build output in every environment, not only Development.
+builder.WebHost.UseStaticWebAssets();
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddTelvotiaApp();
 
