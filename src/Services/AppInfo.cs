@@ -46,7 +46,7 @@ public static class AppDistribution
 /// <summary>Письмо в поддержку.</summary>
 public static class SupportRequest
 {
-    public const string Address = "support@vendor.example";
+    private const string Address = "support@vendor.example";
 
     /// <summary>mailto to support, with the subject escaped when one is given.</summary>
     public static string MailtoHref(string? subject) =>
