@@ -9,7 +9,7 @@ public static class LocalStoreFiles
 {
     /// <summary>The app's folder under the user's local application data.</summary>
     public static string AppDataDirectory { get; } =
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TELVOTIA");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "TELVOTIA");
 
     public static void EnsureDirectory(string directory, string source)
     {
