@@ -56,11 +56,13 @@ public sealed class AppTime
     public async Task ApplyLoginDefaultAsync(CancellationToken ct = default)
     {
         var stored = await _store.LoadAsync(ct);
-        // The stored id is read and resolved again here, independent of what
-        // EnsureInitializedAsync may already have cached.
-        if (stored is not null && TryResolve(stored) is not null)
+        // The stored id is read and resolved again here and applied, also over a UTC fallback
+        // that formatting may already have set.
+        if (stored is not null && TryResolve(stored) is { } storedZone)
         {
-            await EnsureInitializedAsync(ct);
+            _zone = storedZone;
+            _initialized = true;
+            Changed?.Invoke();
             return;
         }
 

@@ -126,6 +126,13 @@ public class StoreTests
 		var next = new AppTime(store);
 		await next.ApplyLoginDefaultAsync();
 		Assert.Equal("Asia/Tokyo", next.TimeZoneId);
+
+		var formattedFirst = new AppTime(store);
+		var changes = 0;
+		formattedFirst.Changed += () => changes++;
+		Assert.Equal("1970-01-01 00:00", formattedFirst.FormatDateTime(DateTimeOffset.UnixEpoch));
+		await formattedFirst.ApplyLoginDefaultAsync();
+		Assert.Equal(("Asia/Tokyo", 1), (formattedFirst.TimeZoneId, changes));
 	}
 
 	[Fact]
