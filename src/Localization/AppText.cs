@@ -673,7 +673,7 @@ public sealed class AppText
 	/// resolves to this same text through MapError. The Hex Editor texts carry their own fixed 32
 	/// MB figure, separate from this one. The number is formatted with the current culture.
 	/// </summary>
-	public string FileTooLarge() => string.Format(T("newJob.fileTooLarge"), 16);
+	public string FileTooLarge() => string.Format(T("newJob.fileTooLarge"), Services.UploadLimits.MaxFileMegabytes);
 
 	/// <summary>Clear screen errors: never show backend job_failed for DTC clear.</summary>
 	public string DtcError(string? code) =>

@@ -11,11 +11,11 @@ public sealed class FileDropService
     public event Action? DragEntered;
     public event Action? DragLeft;
 
-    public void Arm(long maxBytes = 16777216L)
+    public void Arm(long maxBytes = UploadLimits.MaxFileBytes)
     {
         // Zero or negative limits fall back to 16777216 bytes (16 MiB). The limit is stored before
         // arming, so a drop seen as armed reads the new limit.
-        Interlocked.Exchange(ref _maxBytes, maxBytes > 0 ? maxBytes : 16777216L);
+        Interlocked.Exchange(ref _maxBytes, maxBytes > 0 ? maxBytes : UploadLimits.MaxFileBytes);
         Interlocked.Exchange(ref _armed, 1);
     }
 
@@ -46,5 +46,5 @@ public sealed class FileDropService
 
     public void NotifyDragLeft() => DragLeft?.Invoke();
 
-    private long _maxBytes = 16777216L;
+    private long _maxBytes = UploadLimits.MaxFileBytes;
 }
