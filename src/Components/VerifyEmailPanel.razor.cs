@@ -237,7 +237,7 @@ public class VerifyEmailPanel : ComponentBase, IDisposable
                 // the panel opens.
                 await Task.Delay(_rateLimitedUntil > now 
                     ? _rateLimitedUntil - now 
-                    : Telvotia.App.Services.VerifyPolling.NextDelay(_serverFailures), ct);
+                    : VerifyPolling.NextDelay(_serverFailures), ct);
                 // Measured from OnInitialized, so with a 30-minute cap a panel left open longer
                 // simply stops polling; window activation can still trigger checks.
                 if (DateTimeOffset.UtcNow - _startedAt > MaxBackgroundPolling)

@@ -700,10 +700,10 @@ public sealed class AppText
 		// This check comes before the one on codeOrMessage, so a readable detail wins over a
 		// readable codeOrMessage when both are present.
 		if (!string.IsNullOrWhiteSpace(detail) && !LooksLikeErrorCode(detail))
-			return detail!;
+			return detail;
 
 		if (!string.IsNullOrWhiteSpace(codeOrMessage) && !LooksLikeErrorCode(codeOrMessage))
-			return codeOrMessage!;
+			return codeOrMessage;
 
 		return fallback ?? T("newJob.failed");
 	}

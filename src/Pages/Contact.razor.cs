@@ -67,7 +67,7 @@ public class Contact : ComponentBase
         builder.AddAttribute(18, "class", "panel settings-panel");
         // Submitting with the Enter key or the button both go to SendAsync. The preventDefault
         // below stops the browser from posting the form and reloading the page.
-        builder.AddAttribute(19, "onsubmit", EventCallback.Factory.Create<EventArgs>(this, new Func<Task>(SendAsync)));
+        builder.AddAttribute(19, "onsubmit", EventCallback.Factory.Create<EventArgs>(this, SendAsync));
         builder.AddEventPreventDefaultAttribute(20, "onsubmit", true);
 
         builder.OpenElement(21, "div");
@@ -154,7 +154,7 @@ public class Contact : ComponentBase
         builder.AddAttribute(82, "href", MailtoHref);
         // Default navigation is turned off so the WebView does not handle the mailto link itself.
         // The click goes to OpenMailto, the same as the button below.
-        builder.AddAttribute(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(OpenMailto)));
+        builder.AddAttribute(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenMailto));
         builder.AddEventPreventDefaultAttribute(84, "onclick", true);
         builder.AddContent(85, _supportEmail);
         builder.CloseElement();
@@ -164,7 +164,7 @@ public class Contact : ComponentBase
         builder.AddAttribute(88, "class", "btn btn-secondary");
         builder.AddAttribute(89, "type", "button");
         builder.AddAttribute(90, "disabled", _busy);
-        builder.AddAttribute(91, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(OpenMailto)));
+        builder.AddAttribute(91, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenMailto));
         builder.AddContent(92, Text.T("contact.openMail"));
         builder.CloseElement();
         builder.CloseElement();
@@ -231,7 +231,7 @@ public class Contact : ComponentBase
             // current one.
             if (!string.IsNullOrWhiteSpace(result.SupportEmail))
             {
-                _supportEmail = result.SupportEmail!;
+                _supportEmail = result.SupportEmail;
             }
 
             if (result.Ok)

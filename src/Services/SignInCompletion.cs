@@ -125,7 +125,7 @@ public sealed class SignInCompletion
 				record.InstallationId,
 				buildVersion,
 				"Windows",
-				System.Environment.OSVersion.VersionString);
+				Environment.OSVersion.VersionString);
 		}
 		catch
 		{
