@@ -33,7 +33,7 @@ public static class AppUpdateService
 
             _status = new TextBlock
             {
-                Text = $"Updating TELVOTIA to {version}… {0}%",
+                Text = $"Updating TELVOTIA to {version}… 0%",
                 FontSize = 14,
                 TextWrapping = TextWrapping.Wrap,
                 Foreground = new SolidColorBrush(Color.FromRgb(17, 24, 39)),
