@@ -11,11 +11,11 @@ using Telvotia.App.Services;
 namespace Telvotia.App.Tests;
 
 /// <summary>Pages and components rendered with the services from AddTelvotiaApp, against the stand-in server.</summary>
-public sealed class PageTests : IAsyncDisposable
+public sealed class PageTests : IAsyncLifetime
 {
 	private static readonly AppText Text = new();
 	private readonly BunitContext _ctx = new();
-	private TestEnv _env = new();
+	private TestEnv _env = null!;
 
 	static PageTests() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
@@ -25,7 +25,7 @@ public sealed class PageTests : IAsyncDisposable
 
 	private async Task StartAsync(bool server = true, string at = "/signin")
 	{
-		if (server) _env = await TestEnv.StartAsync();
+		_env = server ? await TestEnv.StartAsync() : new TestEnv();
 		_env.Configure(_ctx.Services);
 		Nav.NavigateTo(at);
 	}
@@ -245,9 +245,12 @@ public sealed class PageTests : IAsyncDisposable
 		Assert.Equal("", Banner(null));
 	}
 
-	public async ValueTask DisposeAsync()
+	public Task InitializeAsync() => Task.CompletedTask;
+
+	// xunit 2 calls this after each test; it never calls IAsyncDisposable on a test class.
+	public async Task DisposeAsync()
 	{
 		await _ctx.DisposeAsync();
-		await _env.DisposeAsync();
+		if (_env is not null) await _env.DisposeAsync();
 	}
 }
